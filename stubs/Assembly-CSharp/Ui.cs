@@ -121,10 +121,12 @@ public partial class ItemDetailsDisplay : MonoBehaviour
 {
     public ItemDisplay itemDisplay;
     Text m_lblItemDesc;
+    Item m_lastItem;
 
+    // The text is rewritten only when the shown item changes.
     [MethodImpl(NoInlining)]
     public void RefreshDetails()
     {
-        if (m_lblItemDesc && itemDisplay && itemDisplay.RefItem) m_lblItemDesc.text = itemDisplay.RefItem.Description;
+        if (m_lblItemDesc && itemDisplay && itemDisplay.RefItem && itemDisplay.RefItem != m_lastItem) m_lblItemDesc.text = (m_lastItem = itemDisplay.RefItem).Description;
     }
 }

@@ -72,7 +72,9 @@ public partial class MerchantFastTravel : MonoBehaviour
     bool InBergArea(Area _area) => InRegion(_area, 5);
     bool InNewSiroccoArea(Area _area) => InRegion(_area, 6);
     bool CheckIfLevantBlocked() => true;
-    public static void SyncTravelDestinations() { }
+    // The other players get the destination regions.
+    public static void SyncTravelDestinations() => Global.RPCManager.photonView.RPC("SyncMerchantTravelDestinations", PhotonTargets.Others,
+        FindObjectOfType<MerchantFastTravel>().tmpCurrentTravelData.ConvertAll(d => (int)d.To).ToArray());
 
     // The game offers the four original cities, minus the one the caravan is in.
     [MethodImpl(NoInlining)]

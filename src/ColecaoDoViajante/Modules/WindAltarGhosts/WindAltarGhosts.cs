@@ -23,6 +23,14 @@ internal static class MonsterSoulSkillPatch
             return true;
         }
 
+        Character owner = __instance.OwnerCharacter;
+        // Near a revealed soul the creature comes back in place of the skill's own summon.
+        if (owner != null && owner.IsLocalPlayer && MonsterSoulRegistry.TryGetRevealedSoul(owner, out MonsterSoulMarker marker) &&
+            MonsterSoulRegistry.SummonMonsterSoul(owner, marker))
+        {
+            return false;
+        }
+
         return true;
     }
 

@@ -72,6 +72,7 @@ namespace ColecaoDoViajante.Modules.WindAltarGhosts
             harmony.PatchAll(typeof(MonsterSoulDeathPatch));
             harmony.PatchAll(typeof(MonsterSoulSummonPatch));
             harmony.PatchAll(typeof(MonsterSoulSkillPatch));
+            harmony.PatchAll(typeof(MonsterSoulOnUsePatch));
             Plugin.Log.LogInfo("Modulo Fantasmas dos altares do vento ativo.");
         }
 

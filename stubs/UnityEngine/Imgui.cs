@@ -36,7 +36,7 @@ public class GUIStyleState
     public Texture2D background;
 }
 
-public class GUIStyle
+public partial class GUIStyle
 {
     public int fontSize;
     public FontStyle fontStyle;
@@ -46,7 +46,7 @@ public class GUIStyle
     public GUIStyle() { }
 }
 
-public static class GUI
+public static partial class GUI
 {
     public static Color color = Color.white, backgroundColor = Color.white, contentColor = Color.white;
     public static bool enabled = true;

@@ -34,15 +34,20 @@ namespace ColecaoDoViajante.Config
             Desc.wordWrap = true;
             DimLabel = Text(12, FontStyle.Normal, new Color(0.6f, 0.6f, 0.6f));
             Section = Text(14, FontStyle.Bold, new Color(0.9f, 0.75f, 0.45f));
-            TextField = Text(13, FontStyle.Normal, Color.white);
-            Toggle = Text(13, FontStyle.Normal, Color.white);
-            PluginButton = Text(14, FontStyle.Bold, Color.white);
+            TextField = Text(13, FontStyle.Normal, Color.white, GUI.skin.textField);
+            Toggle = Text(13, FontStyle.Normal, Color.white, GUI.skin.toggle);
+            PluginButton = Text(14, FontStyle.Bold, Color.white, GUI.skin.button);
             PluginButton.alignment = TextAnchor.MiddleLeft;
         }
 
-        private static GUIStyle Text(int size, FontStyle fontStyle, Color color)
+        /// <summary>
+        /// Controls start from the skin's style, so they keep the box that GUI.backgroundColor tints.
+        /// </summary>
+        private static GUIStyle Text(int size, FontStyle fontStyle, Color color, GUIStyle skin = null)
         {
-            var style = new GUIStyle { fontSize = size, fontStyle = fontStyle };
+            var style = skin == null ? new GUIStyle() : new GUIStyle(skin);
+            style.fontSize = size;
+            style.fontStyle = fontStyle;
             style.normal.textColor = color;
             return style;
         }

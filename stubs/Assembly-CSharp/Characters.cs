@@ -262,5 +262,5 @@ public partial class MeleeHitDetector : MonoBehaviour
     public Character m_ownerCharacter;
     [MethodImpl(NoInlining)]
     public bool ElligibleFaction(Character _character) =>
-        _character && m_ownerCharacter && Array.IndexOf(m_ownerCharacter.TargetingSystem.TargetableFactions, _character.Faction) >= 0;
+        _character && m_ownerCharacter && m_ownerCharacter.TargetingSystem.IsTargetable(_character);
 }

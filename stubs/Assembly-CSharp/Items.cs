@@ -50,7 +50,7 @@ public partial class Weapon : Item
     [MethodImpl(NoInlining)] public bool ElligibleFaction(Hitbox _box) => _box && ElligibleFaction(_box.OwnerChar);
     [MethodImpl(NoInlining)]
     public bool ElligibleFaction(Character _character) =>
-        _character && OwnerCharacter && Array.IndexOf(OwnerCharacter.TargetingSystem.TargetableFactions, _character.Faction) >= 0;
+        _character && OwnerCharacter && OwnerCharacter.TargetingSystem.IsTargetable(_character);
 }
 
 public partial class EnchantmentRecipeItem : Item { public EnchantmentRecipe[] Recipes; }

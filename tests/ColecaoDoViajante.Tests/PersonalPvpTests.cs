@@ -1,6 +1,5 @@
 using System.Linq;
 using ExitGames.Client.Photon;
-using HarmonyLib;
 using RaidMode;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,10 +16,6 @@ namespace ColecaoDoViajante.Tests
         public PersonalPvpTests()
         {
             Load();
-            // Until RaidModeModule patches the RaidMode namespace itself, the test does it under the plugin's id.
-            if (!(Harmony.GetPatchInfo(AccessTools.Method(typeof(Weapon), "ElligibleFaction", new[] { typeof(Character) }))?.Postfixes.Count > 0))
-                foreach (var t in typeof(PvPMode).Assembly.GetTypes())
-                    if (t.Namespace == "RaidMode" && t.IsDefined(typeof(HarmonyPatch), false)) new Harmony(Plugin.PluginGuid).PatchAll(t);
             PhotonNetwork.offlineMode = false;
             PhotonNetwork.playerList = new[] { PhotonNetwork.player, _remote };
             _me = NewCharacter("Eu", PlayerSystem.PlayerTypes.Local, Vector3.zero);

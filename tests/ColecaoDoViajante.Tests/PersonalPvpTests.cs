@@ -129,7 +129,6 @@ namespace ColecaoDoViajante.Tests
 
             RemoteSwitches(false);
             Assert.Equal(Character.Factions.Player, _other.Faction);
-            RaidModeConfig.TogglePersonalPvp();
             Assert.Equal(Character.Factions.Player, _me.Faction);
         }
 

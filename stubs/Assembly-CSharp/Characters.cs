@@ -171,6 +171,7 @@ public partial class CharacterManager : MonoBehaviour
         if (_char.PlayerType != PlayerSystem.PlayerTypes.NPC) PlayerCharacters.Add(uid, uid);
     }
 
+    public Character GetFirstLocalCharacter() => Characters.Values.Find(c => c != null && c.IsLocalPlayer);
     public Character GetCharacter(string _uid) => _uid != null && Characters.TryGetValue(_uid, out var c) ? c : null;
 
     public Character InstantiateNetworkCharacter(string _prefabPath, Vector3 _position, Quaternion _rotation, int _group, string _summonerUID, object[] _data, int _viewID)

@@ -43,14 +43,14 @@ namespace ColecaoDoViajante.Modules.HostStash
         /// </summary>
         private static ItemContainer HostStash()
         {
-            var host = PhotonNetwork.offlineMode || PhotonNetwork.isMasterClient ? Find(c => c.IsLocalPlayer)
+            var host = PhotonNetwork.offlineMode || PhotonNetwork.isMasterClient ? CharacterManager.Instance.GetFirstLocalCharacter()
                 : Find(c => c.GetComponent<PhotonView>()?.ownerId == PhotonNetwork.masterClient.ID);
             return host == null ? null : host.Inventory.Stash;
         }
 
         private static void Open()
         {
-            var local = Find(c => c.IsLocalPlayer);
+            var local = CharacterManager.Instance == null ? null : CharacterManager.Instance.GetFirstLocalCharacter();
             if (local == null || local.CharacterUI == null || local.CharacterUI.StashPanel == null) return;
             var stash = HostStash();
             if (stash == null)

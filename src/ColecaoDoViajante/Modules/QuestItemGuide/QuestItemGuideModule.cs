@@ -68,7 +68,7 @@ namespace ColecaoDoViajante.Modules.QuestItemGuide
             if (!_enabled || AreaManager.Instance == null || CharacterManager.Instance == null) return;
             var area = AreaManager.Instance.CurrentArea;
             if (area == _lastArea) return;
-            var player = CharacterManager.Instance.Characters.Values.Find(c => c != null && c.IsLocalPlayer);
+            var player = CharacterManager.Instance.GetFirstLocalCharacter();
             if (player == null) return;
             _lastArea = area;
             if (area == null || player.CharacterUI == null) return;

@@ -60,7 +60,7 @@ namespace ColecaoDoViajante.Modules.QuestRecovery
         {
             // The local player's journal; no character or journal means no quests.
             if (CharacterManager.Instance == null) return new List<Quest>();
-            var player = CharacterManager.Instance.Characters.Values.Find(c => c != null && c.IsLocalPlayer);
+            var player = CharacterManager.Instance.GetFirstLocalCharacter();
             return player != null && player.QuestJournal != null ? player.QuestJournal.Quests : new List<Quest>();
         }
 

@@ -71,7 +71,7 @@ namespace ColecaoDoViajante.Modules.SharedPing
         }
 
         private static Character LocalCharacter() =>
-            CharacterManager.Instance == null ? null : CharacterManager.Instance.Characters.Values.Find(c => c != null && c.IsLocalPlayer);
+            CharacterManager.Instance == null ? null : CharacterManager.Instance.GetFirstLocalCharacter();
 
         internal static void DrawOverlay()
         {

@@ -66,5 +66,24 @@ namespace ColecaoDoViajante.Tests
             Assert.Equal(new[] { _sword, _potion }, Inventory);
             Assert.Equal(5, _potion.RemainingAmount);
         }
+
+        [Fact]
+        public void GuestIsAskedBeforeDestroyingAnItemInTheHostStash()
+        {
+            Setup();
+            // The remote host has no UI on this machine.
+            var host = NewCharacter("Anfitriao", PlayerSystem.PlayerTypes.Remote, Vector3.zero);
+            var gem = new GameObject("Gema").AddComponent<Item>();
+            gem.Name = "Gema";
+            host.Inventory.Stash.AddItem(gem);
+
+            Assert.Contains("Gema", ChooseDestroy(gem));
+            _player.CharacterUI.MessageBox.Answer(false);
+            Assert.Equal(new[] { gem }, host.Inventory.Stash.GetContainedItems());
+
+            ChooseDestroy(gem);
+            _player.CharacterUI.MessageBox.Answer(true);
+            Assert.Empty(host.Inventory.Stash.GetContainedItems());
+        }
     }
 }

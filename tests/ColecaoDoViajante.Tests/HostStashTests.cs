@@ -39,6 +39,8 @@ namespace ColecaoDoViajante.Tests
             PhotonNetwork.inRoom = PhotonNetwork.isNonMasterClientInRoom = true;
             PhotonNetwork.playerList = new[] { hostPlayer, PhotonNetwork.player };
             PhotonNetwork.masterClient = hostPlayer;
+            // A creature the host conjured is his too, but its stash is not the host's.
+            NewCharacter("Fantasma", PlayerSystem.PlayerTypes.NPC, Vector3.zero).gameObject.AddComponent<PhotonView>().ownerId = 2;
             var host = Player("Host", PlayerSystem.PlayerTypes.Remote, 2);
             var guest = Player("Guest", PlayerSystem.PlayerTypes.Local, 1);
             var gem = NewItem("Gema");
@@ -80,6 +82,13 @@ namespace ColecaoDoViajante.Tests
             panel.Hide();
             PhotonNetwork.offlineMode = PhotonNetwork.isMasterClient = false;
             PhotonNetwork.masterClient = new PhotonPlayer { ID = 3 };
+            PressStashKey();
+            Assert.False(panel.IsDisplayed);
+            Assert.Equal("Bau do anfitriao indisponivel.", me.CharacterUI.LastNotification);
+
+            // Not in a room: no master client at all.
+            me.CharacterUI.LastNotification = null;
+            PhotonNetwork.masterClient = null;
             PressStashKey();
             Assert.False(panel.IsDisplayed);
             Assert.Equal("Bau do anfitriao indisponivel.", me.CharacterUI.LastNotification);

@@ -31,9 +31,10 @@ namespace ColecaoDoViajante.Modules.DestroyItem
                 if (_entry != Entry) return true;
                 __instance.Hide();
                 Item item = __instance.RefItem;
-                // Yes removes the whole stack, which takes it out of the owner's inventory and
-                // destroys it; no leaves everything as it was.
-                item.OwnerCharacter.CharacterUI.MessageBox.Show(
+                // The local player who chose the entry is asked, also for an item in the host's
+                // stash. Yes removes the whole stack, which takes it out of the owner's inventory
+                // and destroys it; no leaves everything as it was.
+                CharacterManager.Instance.GetFirstLocalCharacter().CharacterUI.MessageBox.Show(
                     "Destruir " + item.Name + "? Esta acao nao pode ser desfeita.",
                     () =>
                     {

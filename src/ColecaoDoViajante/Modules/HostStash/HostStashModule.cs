@@ -39,12 +39,13 @@ namespace ColecaoDoViajante.Modules.HostStash
 
         /// <summary>
         /// Offline or as the host, this is the player's own stash; a guest gets the stash of the
-        /// character that the master client owns.
+        /// player character (not an NPC or creature) that the master client owns.
         /// </summary>
         private static ItemContainer HostStash()
         {
             var host = PhotonNetwork.offlineMode || PhotonNetwork.isMasterClient ? CharacterManager.Instance.GetFirstLocalCharacter()
-                : Find(c => c.GetComponent<PhotonView>()?.ownerId == PhotonNetwork.masterClient.ID);
+                : PhotonNetwork.masterClient == null ? null
+                : Find(c => c.PlayerType != PlayerSystem.PlayerTypes.NPC && c.GetComponent<PhotonView>()?.ownerId == PhotonNetwork.masterClient.ID);
             return host == null ? null : host.Inventory.Stash;
         }
 

@@ -311,10 +311,10 @@ namespace RaidMode
             foreach (var character in CharacterManager.Instance.Characters.Values)
                 if (character != null && character.PlayerType != PlayerSystem.PlayerTypes.NPC
                     && RaidModeConfig.HasPersonalPvpEnabled(character)) pvpOwners.Add(character);
-            // Sorting by UID gives every client the same faction for the same player, as long as
-            // they see the same set of opted-in players.
             // A lone opted-in player has nobody to fight, so he keeps the Player faction too.
             if (pvpOwners.Count < 2) pvpOwners.Clear();
+            // Sorting by UID gives every client the same faction for the same player, as long as
+            // they see the same set of opted-in players.
             pvpOwners.Sort(delegate(Character left, Character right)
             { return string.CompareOrdinal(left.UID.ToString(), right.UID.ToString()); });
             var assigned = new Dictionary<Character, Character.Factions>();

@@ -71,7 +71,9 @@ public partial class MerchantFastTravel : MonoBehaviour
     bool InHarmattanArea(Area _area) => InRegion(_area, 4);
     bool InBergArea(Area _area) => InRegion(_area, 5);
     bool InNewSiroccoArea(Area _area) => InRegion(_area, 6);
-    bool CheckIfLevantBlocked() => true;
+    // The game works this out from the story; a test sets it.
+    public bool LevantBlocked;
+    bool CheckIfLevantBlocked() => LevantBlocked;
     // The other players get the destination regions.
     public static void SyncTravelDestinations() => Global.RPCManager.photonView.RPC("SyncMerchantTravelDestinations", PhotonTargets.Others,
         FindObjectOfType<MerchantFastTravel>().tmpCurrentTravelData.ConvertAll(d => (int)d.To).ToArray());
@@ -87,7 +89,7 @@ public partial class MerchantFastTravel : MonoBehaviour
         m_currentAreaAssociatedCity = InCierzoArea(area) ? AreaManager.AreaEnum.CierzoNewbieCamp : InBergArea(area) ? AreaManager.AreaEnum.Berg
             : InLevantArea(area) ? AreaManager.AreaEnum.Levant : InMonsoonArea(area) ? AreaManager.AreaEnum.Monsoon : AreaManager.AreaEnum.Tutorial_Camp;
         foreach (int region in new[] { 100, 500, 300, 200 })
-            if (region != (int)m_currentAreaAssociatedCity && (region != 300 || CheckIfLevantBlocked())) m_travelToRegion.Add(region);
+            if (region != (int)m_currentAreaAssociatedCity && (region != 300 || !CheckIfLevantBlocked())) m_travelToRegion.Add(region);
         foreach (int region in m_travelToRegion)
         {
             TravelData data = AreaManager.Instance.GetMerchantTravelData(m_currentAreaAssociatedCity, (AreaManager.AreaEnum)region);

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using BepInEx;
 using BepInEx.Bootstrap;
+using BepInEx.Configuration;
 using UnityEngine;
 using Xunit;
 
@@ -12,7 +13,8 @@ namespace ColecaoDoViajante.Tests
     [BepInPlugin("com.sinai.combathud", "CombatHUD", "1.0")]
     public class FakeCombatHud : BaseUnityPlugin
     {
-        void Awake() => Config.Bind("Damage Labels", "Position", Side.Left, "Show enemy damage");
+        public static ConfigEntry<Side> Position;
+        void Awake() => Position = Config.Bind("Damage Labels", "Position", Side.Left, "Show enemy damage");
     }
 
     [BepInPlugin("com.sinai.moremapdetails", "MoreMapDetails", "1.0")]
@@ -115,6 +117,10 @@ namespace ColecaoDoViajante.Tests
             Assert.Contains("Posicao", Screen);
             Assert.Contains("Mostrar inimigo dano", Screen);
 
+            // A value that matches no name shows the first name and stays until a click.
+            FakeCombatHud.Position.Value = (Side)3;
+            EngineHost.RunFrame();
+            Assert.Equal((Side)3, FakeCombatHud.Position.Value);
             // Enum steps wrap around both ways.
             Assert.Contains("Esquerda", Screen);
             Click("<");

@@ -81,8 +81,9 @@ namespace ColecaoDoViajante.Tests
             StoreManager.Instance.InstalledDLCs.Add(OTWStoreAPI.DLCs.SoleilR);
             QuestEventManager.Instance.AddEvent("lDHL_XMS7kKEs0uOqrLQjw");
             var caravan = Caravan("Harmattan");
+            caravan.LevantBlocked = true;
             caravan.RefreshTravelDestinations(false);
-            Assert.Equal(new[] { 500, 300, 200 }, Synced());
+            Assert.Equal(new[] { 500, 200 }, Synced());
 
             PhotonNetwork.isNonMasterClientInRoom = true;
             PhotonNetwork.SentRpcs.Clear();
@@ -90,7 +91,7 @@ namespace ColecaoDoViajante.Tests
             Assert.Empty((List<TravelData>)typeof(MerchantFastTravel).GetField("tmpCurrentTravelData", Any).GetValue(caravan));
             Assert.DoesNotContain(PhotonNetwork.SentRpcs, r => r.Method == "SyncMerchantTravelDestinations");
             caravan.RefreshTravelDestinations(true);
-            Assert.Equal(new[] { 500, 300, 200 }, Synced());
+            Assert.Equal(new[] { 500, 200 }, Synced());
         }
 
         static Material GhostDrums()

@@ -91,7 +91,7 @@ namespace ColecaoDoViajante.Config
             {
                 var guid = _pendingToggleGuid;
                 _pendingToggleGuid = null;
-                _foldouts.TryGetValue(guid, out var cur);
+                if (!_foldouts.TryGetValue(guid, out var cur)) cur = !string.IsNullOrWhiteSpace(_filter);
                 _foldouts[guid] = !cur;
             }
 
@@ -529,9 +529,9 @@ namespace ColecaoDoViajante.Config
 
         /// <summary>
         /// Steps through the enum's names with wrap-around: with three names, "&lt;" on the first
-        /// goes to the last. A stored value that matches no single name shows the first name. An
-        /// enum with no members throws at names[0], and DrawEntry shows that message in place of
-        /// the control.
+        /// goes to the last. A stored value that matches no single name shows the first name and is
+        /// kept until a click. An enum with no members throws at names[0], and DrawEntry shows that
+        /// message in place of the control.
         /// </summary>
         private static void DrawEnum(ConfigEntryBase entry)
         {
@@ -540,6 +540,7 @@ namespace ColecaoDoViajante.Config
             var current = Convert.ToString(entry.BoxedValue);
             var idx = Array.IndexOf(names, current);
             if (idx < 0) idx = 0;
+            var shown = idx;
 
             if (UiTheme.ButtonColored("<", UiTheme.AccentBg, GUILayout.Width(26f), GUILayout.Height(22f)))
             {
@@ -553,9 +554,8 @@ namespace ColecaoDoViajante.Config
                 if (Event.current.type != EventType.Repaint) idx = (idx + 1) % names.Length;
             }
 
-            var newValue = Enum.Parse(type, names[idx]);
-            if (!Equals(entry.BoxedValue, newValue) && Event.current.type != EventType.Repaint)
-                entry.BoxedValue = newValue;
+            if (idx != shown && Event.current.type != EventType.Repaint)
+                entry.BoxedValue = Enum.Parse(type, names[idx]);
         }
 
         /// <summary>

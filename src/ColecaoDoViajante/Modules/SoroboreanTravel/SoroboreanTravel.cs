@@ -96,7 +96,7 @@ internal static class MerchantFastTravelRefreshDestinationsPatch
             if (!QuestEventManager.Instance.HasQuestEvent("vW4sarzBGkalTwy_KhGI6A") && !currentBerg)
                 regions.Add(500);
 
-            if ((bool)CheckIfLevantBlocked.Invoke(__instance, null) && !currentLevant)
+            if (!(bool)CheckIfLevantBlocked.Invoke(__instance, null) && !currentLevant)
                 regions.Add(300);
 
             if (!currentMonsoon)

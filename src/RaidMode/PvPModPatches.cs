@@ -26,7 +26,7 @@ namespace RaidMode
     }
 
     [HarmonyPatch(typeof(Effect), "TryTriggerConditions", new Type[] { typeof(Character), typeof(bool) })]
-    static class Effect_TryTriggerConditions_PvPTrace
+    static class Effect_TryTriggerConditions_PvP
     {
         static bool Prefix(Effect __instance, Character _affectedCharacter, ref bool __result)
         {

@@ -7,7 +7,7 @@ using UnityEngine;
 namespace RaidMode
 {
     [HarmonyPatch(typeof(PeerBase), "DisconnectTimeout", MethodType.Getter)]
-    public class PeerBase_CreatePeerBase
+    public class PeerBase_DisconnectTimeout
     {
         public static bool Prefix(PeerBase __instance, ref int __result)
         {

@@ -285,8 +285,8 @@ namespace RaidMode
                 for (int i = 0; i < CharacterManager.Instance.PlayerCharacters.Count; i++)
                 {
                     // The Unity bool check skips destroyed or missing characters and inventories.
-                    Character m_target = CharacterManager.Instance.GetCharacter(CharacterManager.Instance.PlayerCharacters.Values[i]);
-                    if (m_target && m_target.Inventory) m_target.Inventory.RepairEverything(false);
+                    Character target = CharacterManager.Instance.GetCharacter(CharacterManager.Instance.PlayerCharacters.Values[i]);
+                    if (target && target.Inventory) target.Inventory.RepairEverything(false);
                 }
             }
             return true;
@@ -319,7 +319,7 @@ namespace RaidMode
                     __instance.m_sldOtherPlayerCursors[i].transform.ResetRectTrans();
                     // Each clone is nudged i+1 units on y, for example the 19th by 19, so no two
                     // cursors overlap exactly.
-                    __instance.m_sldOtherPlayerCursors[i].transform.Translate(0f, (float)(i + 1), 0f);
+                    __instance.m_sldOtherPlayerCursors[i].transform.Translate(0f, i + 1, 0f);
                 }
                 __instance.m_sldOtherPlayerCursorTemplate.gameObject.SetActive(false);
                 // The menu is reset after the new array is in place so it uses the new cursors.

@@ -169,7 +169,7 @@ namespace RaidMode
         /// character. Then every player this source cannot attack is removed, including ones the
         /// game had listed. NPC hitboxes are left alone.
         /// </summary>
-        internal static void FilterPvpBlastTargets(Blast blast, System.Collections.Generic.List<Hitbox> targets)
+        internal static void FilterPvpBlastTargets(Blast blast, List<Hitbox> targets)
         {
             if (!UsesPvpTargeting(blast) || targets == null) return;
             var source = GetEffectOwner(blast);

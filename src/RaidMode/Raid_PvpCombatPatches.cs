@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
+using ColecaoDoViajante.Modules.WindAltarGhosts;
 using HarmonyLib;
 using UnityEngine;
 
@@ -49,8 +50,8 @@ namespace RaidMode
             if (owner == null || _char == null) return;
             // The ghost branch must come first: a summoned ghost never targets its own summoner or
             // another ghost of its faction, whatever the later branches would allow.
-            if (rawOwner != null && ColecaoDoViajante.Modules.WindAltarGhosts.SummonedGhostRegistry.Contains(rawOwner)
-                && (owner == _char || ColecaoDoViajante.Modules.WindAltarGhosts.SummonedGhostRegistry.Contains(_char) && rawOwner.Faction == _char.Faction))
+            if (rawOwner != null && SummonedGhostRegistry.Contains(rawOwner)
+                && (owner == _char || SummonedGhostRegistry.Contains(_char) && rawOwner.Faction == _char.Faction))
             {
                 __result = false;
             }
@@ -60,10 +61,10 @@ namespace RaidMode
             }
             else if (rawOwner != null
                 && rawOwner.PlayerType == PlayerSystem.PlayerTypes.NPC
-                && !ColecaoDoViajante.Modules.WindAltarGhosts.SummonedGhostRegistry.Contains(rawOwner)
+                && !SummonedGhostRegistry.Contains(rawOwner)
                 && rawOwner.SummonType == Character.SummonTypes.NONE
                 && string.IsNullOrEmpty(rawOwner.SummonerUID)
-                && ColecaoDoViajante.Modules.WindAltarGhosts.SummonedGhostRegistry.Contains(_char))
+                && SummonedGhostRegistry.Contains(_char))
             {
                 // A plain NPC that is neither a ghost nor a summon may always target a summoned
                 // ghost.

@@ -29,24 +29,24 @@ namespace ColecaoDoViajante.Config
             // areas" in AreaRespawnModule. A section that no predicate matches never reaches the
             // panel.
             Add(groups, entries, "Modulos", s => s == "Modulos");
-            Add(groups, entries, "Atalhos extras", s => s == ("Extra QuickSlots"));
-            Add(groups, entries, "Bau do Anfitriao", s => s == ("Bau do Anfitriao"));
-            Add(groups, entries, "Destruir item", s => s == ("Destruir item"));
-            Add(groups, entries, "Ressurgimento de areas", s => s == ("Ressurgimento de areas"));
-            Add(groups, entries, "Fantasmas dos altares do vento", s => s == ("Fantasmas dos altares do vento"));
-            Add(groups, entries, "Visualizador de encantamento", s => s == ("Visualizador de encantamento"));
+            Add(groups, entries, "Atalhos extras", s => s == "Extra QuickSlots");
+            Add(groups, entries, "Bau do Anfitriao", s => s == "Bau do Anfitriao");
+            Add(groups, entries, "Destruir item", s => s == "Destruir item");
+            Add(groups, entries, "Ressurgimento de areas", s => s == "Ressurgimento de areas");
+            Add(groups, entries, "Fantasmas dos altares do vento", s => s == "Fantasmas dos altares do vento");
+            Add(groups, entries, "Visualizador de encantamento", s => s == "Visualizador de encantamento");
             // Prefix match, so every section starting with "RaidMode - " lands in this one group.
             Add(groups, entries, "Grupo ampliado", s => s.StartsWith("RaidMode - "));
             AddMoreMapDetails(groups);
             AddCombatHud(groups);
-            Add(groups, entries, "Recuperacao de missoes", s => s == ("Missoes"));
-            Add(groups, entries, "Painel F5", s => s == ("Geral"));
+            Add(groups, entries, "Recuperacao de missoes", s => s == "Missoes");
+            Add(groups, entries, "Painel F5", s => s == "Geral");
             return groups;
         }
         private static void AddMoreMapDetails(List<PluginConfigGroup> groups)
         {
             var pluginInfo = BepInEx.Bootstrap.Chainloader.PluginInfos.Values
-                .FirstOrDefault(info => info.Metadata != null && info.Metadata.GUID == ("com.sinai.moremapdetails"));
+                .FirstOrDefault(info => info.Metadata != null && info.Metadata.GUID == "com.sinai.moremapdetails");
             var plugin = pluginInfo?.Instance;
             // A companion that is absent, or that has no instance, adds no group. Add, by
             // contrast, appends a group even when it is empty.
@@ -60,7 +60,7 @@ namespace ColecaoDoViajante.Config
         private static void AddCombatHud(List<PluginConfigGroup> groups)
         {
             var pluginInfo = BepInEx.Bootstrap.Chainloader.PluginInfos.Values
-                .FirstOrDefault(info => info.Metadata != null && info.Metadata.GUID == ("com.sinai.combathud"));
+                .FirstOrDefault(info => info.Metadata != null && info.Metadata.GUID == "com.sinai.combathud");
             var plugin = pluginInfo?.Instance;
             if (plugin == null) return;
             groups.Add(new PluginConfigGroup

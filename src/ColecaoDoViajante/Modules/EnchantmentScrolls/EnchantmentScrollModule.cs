@@ -143,7 +143,7 @@ namespace ColecaoDoViajante.Modules.EnchantmentScrolls
                 if (__instance == null || __instance.itemDisplay == null) return;
                 var recipeItem = __instance.itemDisplay.RefItem as EnchantmentRecipeItem;
                 if (recipeItem == null || recipeItem.Recipes == null || recipeItem.Recipes.Length == 0) return;
-                var textField = HarmonyLib.AccessTools.Field(typeof(ItemDetailsDisplay), "m_lblItemDesc");
+                var textField = AccessTools.Field(typeof(ItemDetailsDisplay), "m_lblItemDesc");
                 var text = textField.GetValue(__instance) as Text;
                 // Skips empty text. Also skips text that already holds the header, so a repeated
                 // RefreshDetails does not append the block twice.

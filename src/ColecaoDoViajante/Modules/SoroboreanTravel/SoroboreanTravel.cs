@@ -47,7 +47,7 @@ internal static class MerchantFastTravelRefreshDestinationsPatch
     {
         try
         {
-            // These memberos are essential for traveling to work
+            // These members are essential for traveling to work
             if (TravelDataField == null || TravelRegionsField == null || AssociatedCityField == null ||
                 InCierzoArea == null || InBergArea == null || InLevantArea == null || InMonsoonArea == null ||
                 InHarmattanArea == null || InNewSiroccoArea == null || CheckIfLevantBlocked == null)

@@ -557,15 +557,15 @@ internal sealed class WindAltarGhostSettings : MonoBehaviour
 
         foreach (var particle in GetComponentsInChildren<ParticleSystem>(true))
         {
-            var main2 = particle.main;
+            var mainModule = particle.main;
             // Each particle system's original start colour is cached on first sight, so repeated
             // tints scale from the original instead of compounding.
             if (!_originalParticleColors.TryGetValue(particle, out Color original))
             {
-                original = main2.startColor.color;
+                original = mainModule.startColor.color;
                 _originalParticleColors.Add(particle, original);
             }
-            main2.startColor = ColorWithOriginalBrightness(selectedColor, original);
+            mainModule.startColor = ColorWithOriginalBrightness(selectedColor, original);
         }
 
         Plugin.Log.LogInfo("Cor aplicada ao fantasma invocado.");
